@@ -1,0 +1,18 @@
+using UnityEngine;
+
+/// <summary>
+/// Button actions for navigation, repeating, and switching skins.
+/// </summary>
+public enum ButtonType
+{
+    Next,
+    Previous,
+    Repeat,
+    ChangeSkin
+}
+
+public enum SkinType
+{
+    Tex2D,
+    Model
+}
