@@ -16,3 +16,8 @@ public enum SkinType
     Tex2D,
     Model
 }
+
+public enum Easing
+{
+    Linear
+}
