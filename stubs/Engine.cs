@@ -279,6 +279,7 @@ namespace UnityEngine {
         }
 
         public static void AddScene(string name, Action build) { scenes[name] = build; }
+        public static GameObject[] SceneObjects() { return objects.ToArray(); }
         public static void AddAsset(string name, Func<GameObject> build) { assets[name] = build; }
 
         /// <summary>Builds objects as assets: outside the scene until Instantiate copies them in.</summary>
