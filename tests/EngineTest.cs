@@ -15,6 +15,17 @@ public abstract class EngineTest {
         for (int i = 0; i < count; i++) Engine.Frame(deltaTime);
     }
 
+    protected static void Run(params string[] commands) {
+        foreach (string command in commands) Host.Run(command);
+    }
+
+    /// <summary>Starts the example on the phone and loads the knight, as the app does.</summary>
+    protected static ChampionController LoadKnight() {
+        Host.Start(false, null);
+        Host.Run("NativeListener LoadSceneAsync knight");
+        return UnityEngine.Object.FindObjectOfType<ChampionController>();
+    }
+
     protected static string Logged(Action action) {
         var was = Console.Out;
         var log = new StringWriter();

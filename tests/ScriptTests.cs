@@ -31,6 +31,29 @@ public class ScriptTests : EngineTest {
     }
 
     [Fact]
+    public void SoundHelpersPlayAndFadeOut() {
+        var source = new GameObject("Effects").AddComponent<AudioSource>();
+        var runner = new GameObject("Data").AddComponent<Data>();
+        var clips = new[] { new AudioClip("shoot") };
+        source.PlayRandomClip(clips);
+        Assert.True(source.isPlaying && source.clip == clips[0]);
+
+        int completed = 0;
+        runner.StartCoroutine(source.StopFadeOut(1, () => completed++));
+        Frames(5);
+        Assert.Equal(0.5f, source.volume, 4);
+        Frames(6);
+        Assert.False(source.isPlaying);
+        Assert.Equal((1f, 1), (source.volume, completed));
+
+        source.PlayClip(clips[0]);
+        runner.StartCoroutine(source.StopFadeOut(1, () => completed++));
+        Object.Destroy(source);
+        Frames(12);
+        Assert.Equal(1, completed);
+    }
+
+    [Fact]
     public void Load3DModelBuildsTheObjWithDataMaterials() {
         string dir = Directory.CreateTempSubdirectory().FullName;
         File.WriteAllText(Path.Combine(dir, "box.mtl"), "newmtl solid\nd 1\nnewmtl glass\nd 0.5\n");
