@@ -57,6 +57,10 @@ public class GolemController : MonoBehaviour {
     }
 
     public void PlayKnifeSound() {
+        if (Application.isEditor || !NativeListener.instance.IsMuted())
+        {
+            aSource.PlayClip(knifeClip);
+        }
     }
 
     public void Shoot()

@@ -152,6 +152,18 @@ public class HostTests : EngineTest {
     }
 
     [Fact]
+    public void TheKnifeSoundPlaysUnlessMutedOnThePhone() {
+        Host.Start(false, "Golem");
+        Run("Golem PlayKnifeSound");
+        Assert.True(GolemController.instance.aSource.isPlaying);
+        Assert.Equal(GolemController.instance.knifeClip, GolemController.instance.aSource.clip);
+
+        GolemController.instance.aSource.Stop();
+        Run("_NativeListener SetMute true", "Golem PlayKnifeSound");
+        Assert.False(GolemController.instance.aSource.isPlaying);
+    }
+
+    [Fact]
     public void TheGyroCameraFollowsSmoothlyAndPinchChangesTheFieldOfView() {
         Host.Start(false, "Golem");
         Run("wait 2");
