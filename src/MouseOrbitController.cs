@@ -132,10 +132,10 @@ public class MouseOrbitController : MonoBehaviour {
                             else if (delta.x < 0 && prevDelta.x > 0)
                                 prevDelta = Vector3.zero;
 
-                            // Caps carried momentum; when its size reaches 1000, x is set to 1000,
-                            // so the push is bounded.
+                            // Caps carried momentum at a size of 1000 in its own direction, so the
+                            // push is bounded.
                             if (prevDelta.magnitude >= 1000)
-                                prevDelta.x = 1000;
+                                prevDelta = prevDelta.normalized * 1000;
 
                             StartCoroutine(Swipe());
                         }
@@ -233,7 +233,7 @@ public class MouseOrbitController : MonoBehaviour {
                     prevDelta = Vector3.zero;
 
                 if (prevDelta.magnitude >= 1000)
-                    prevDelta.x = 1000;
+                    prevDelta = prevDelta.normalized * 1000;
                 StartCoroutine(Swipe());
             }
         }
@@ -313,14 +313,13 @@ public class MouseOrbitController : MonoBehaviour {
             // Speed decays by 5% per frame; 100 falls to about 0.1 in roughly 135 frames, when the
             // loop stops.
             delta = delta - (delta * 0.05f);
-            // Stopping depends on x only; a purely vertical fling keeps looping until x and y both
-            // reach zero.
-            if (delta.x <= 0 && delta.x > -0.1f)
+            // Stops once x and y are both within 0.1 of zero.
+            if (delta.x <= 0 && delta.x > -0.1f && delta.y > -0.1f && delta.y < 0.1f)
             {
                 prevDelta = Vector3.zero;
                 break;
             }
-            else if (delta.x > 0 && delta.x < 0.1f)
+            else if (delta.x > 0 && delta.x < 0.1f && delta.y > -0.1f && delta.y < 0.1f)
             {
                 prevDelta = Vector3.zero;
                 break;

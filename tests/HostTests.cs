@@ -53,6 +53,19 @@ public class HostTests : EngineTest {
             Engine.Frame(Host.FrameTime);
         }
         Assert.True(yaw[1] - yaw[0] > yaw[2] - yaw[1] && yaw[2] > yaw[1]);
+
+        // A purely vertical fling spins on too.
+        Run("wait 4", "touch began 540 960", "touch moved 540 860", "touch ended 540 860");
+        float pitch = CameraTransform.eulerAngles.x;
+        Engine.Frame(Host.FrameTime);
+        Assert.True(CameraTransform.eulerAngles.x > pitch);
+
+        // Quick leftward flings add up past the cap and still spin leftward.
+        Run("wait 4");
+        for (int i = 0; i < 5; i++) Run("touch began 1000 960", "touch moved 600 960", "touch ended 600 960");
+        yaw[0] = CameraTransform.eulerAngles.y;
+        Engine.Frame(Host.FrameTime);
+        Assert.True((CameraTransform.eulerAngles.y - yaw[0] + 540) % 360 - 180 < 0);
     }
 
     [Fact]
