@@ -78,8 +78,10 @@ public class NativeListener : MonoBehaviour {
 	void Update () {
 		if (Input.GetKeyUp(KeyCode.Escape)) {
 			Debug.Log("Android back button is pressed");
-            // The mask covers the view before the host handles the back press.
-            SceneController.instance.ShowMask();
+            // The mask, where the scene has one, covers the view before the host handles the back
+            // press.
+            if (SceneController.instance)
+                SceneController.instance.ShowMask();
             AndroidSendMessage("onUnityBackPressed");
 		}
 	}

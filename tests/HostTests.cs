@@ -90,6 +90,12 @@ public class HostTests : EngineTest {
         Engine.KeyUp(KeyCode.Escape);
         Assert.Contains("host: onUnityBackPressed", Logged(() => Engine.Frame(Host.FrameTime)));
         Assert.True(SceneController.instance.blackMask.activeSelf);
+
+        // Started in a scene without a mask, such as the golem's, it still tells the app.
+        Engine.Reset();
+        SceneController.instance = null;
+        Host.Start(false, "Golem");
+        Assert.Contains("host: onUnityBackPressed", Logged(() => Run("key Escape")));
     }
 
     [Fact]
