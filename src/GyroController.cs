@@ -63,6 +63,7 @@ public class GyroController : MonoBehaviour {
 
     private void AttachGyro() {
         gyroEnabled = true;
+        Input.gyro.enabled = true;
         ResetBaseOrientation();
         // Calibration must be taken before the reference rotation is rebuilt, since
         // RecalculateReferenceRotation reads it.

@@ -17,8 +17,11 @@ namespace UnityEngine {
         public float deltaTime;
     }
 
+    /// <summary>Off until the game enables it, as on a phone: till then the attitude stays at rest.</summary>
     public class Gyroscope {
-        public Quaternion attitude = Quaternion.identity;
+        private Quaternion reading = Quaternion.identity;
+        public bool enabled;
+        public Quaternion attitude { get { return enabled ? reading : Quaternion.identity; } set { reading = value; } }
     }
 
     public static class Screen {
