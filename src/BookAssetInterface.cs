@@ -8,8 +8,8 @@ public class BookAssetInterface : MonoBehaviour {
     /// </summary>
     public static byte[] LoadAssetFromBook(string assetName)
     {
-        AndroidJavaClass unityPlayer = new AndroidJavaClass("com.unity3d.player.UnityPlayer");
-        AndroidJavaObject activity = unityPlayer.GetStatic<AndroidJavaObject>("currentActivity");
-        return activity.Call<byte[]>("getUnityAssets", assetName);
+        using (AndroidJavaClass unityPlayer = new AndroidJavaClass("com.unity3d.player.UnityPlayer"))
+        using (AndroidJavaObject activity = unityPlayer.GetStatic<AndroidJavaObject>("currentActivity"))
+            return activity.Call<byte[]>("getUnityAssets", assetName);
     }
 }

@@ -66,7 +66,7 @@ public class GolemController : MonoBehaviour {
     public void Shoot()
     {
         PlayShootSound();
-        GameObject tempHolder = Instantiate(bullet, bulletPosition.position, Quaternion.Euler(-bulletPosition.right)) as GameObject;
+        GameObject tempHolder = Instantiate(bullet, bulletPosition.position, Quaternion.LookRotation(-bulletPosition.right)) as GameObject;
         Rigidbody rb = tempHolder.GetComponent<Rigidbody>();
         // Bullet is pushed along the negative right axis of bulletPosition and removed after 5
         // seconds.

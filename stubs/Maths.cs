@@ -82,6 +82,12 @@ namespace UnityEngine {
             return new Quaternion(N.Quaternion.Normalize(new N.Quaternion(N.Vector3.Cross(from, to), 1 + dot)));
         }
 
+        /// <summary>Turns the z axis to forward, with the y axis as near up as it goes.</summary>
+        public static Quaternion LookRotation(Vector3 forward) {
+            N.Vector3 f = N.Vector3.Normalize(forward.numerics), r = N.Vector3.Normalize(N.Vector3.Cross(N.Vector3.UnitY, f)), u = N.Vector3.Cross(f, r);
+            return new Quaternion(N.Quaternion.CreateFromRotationMatrix(new N.Matrix4x4(r.X, r.Y, r.Z, 0, u.X, u.Y, u.Z, 0, f.X, f.Y, f.Z, 0, 0, 0, 0, 1)));
+        }
+
         public static Quaternion operator *(Quaternion lhs, Quaternion rhs) { return new Quaternion(lhs.numerics * rhs.numerics); }
         public static Vector3 operator *(Quaternion rotation, Vector3 point) { return new Vector3(N.Vector3.Transform(point.numerics, rotation.numerics)); }
     }
