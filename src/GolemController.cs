@@ -24,9 +24,9 @@ public class GolemController : MonoBehaviour {
 	
 	void Start () {
         // Slides the golem to height -4.82 over 3 seconds.
-        Vector3 healthPosition = transform.localPosition;
-        healthPosition.y = -4.82f;
-        StartCoroutine(transform.LocalMoveToThroughTime(healthPosition, 3, Easing.Linear, null));
+        Vector3 targetPosition = transform.localPosition;
+        targetPosition.y = -4.82f;
+        StartCoroutine(transform.LocalMoveToThroughTime(targetPosition, 3, Easing.Linear, null));
 
         // Mute applies only on device; the editor always plays.
         if (Application.isEditor || !NativeListener.instance.IsMuted())
@@ -66,12 +66,12 @@ public class GolemController : MonoBehaviour {
     public void Shoot()
     {
         PlayShootSound();
-        GameObject tempHolder = Instantiate(bullet, bulletPosition.position, Quaternion.LookRotation(-bulletPosition.right)) as GameObject;
-        Rigidbody rb = tempHolder.GetComponent<Rigidbody>();
+        GameObject firedBullet = Instantiate(bullet, bulletPosition.position, Quaternion.LookRotation(-bulletPosition.right)) as GameObject;
+        Rigidbody rb = firedBullet.GetComponent<Rigidbody>();
         // Bullet is pushed along the negative right axis of bulletPosition and removed after 5
         // seconds.
         rb.AddForce(-bulletPosition.right * 2500);
-        Destroy(tempHolder, 5);
+        Destroy(firedBullet, 5);
         pSystem.Play();
     }
 }
