@@ -171,9 +171,9 @@ public class NativeListener : MonoBehaviour {
 
     #region SceneLoad
 
-    public void LoadSceneAsync(string objName)
+    public void LoadSceneAsync(string champion)
     {
-        StartCoroutine(LoadChampion(objName));
+        StartCoroutine(LoadChampion(champion));
     }
 
 	private IEnumerator LoadChampion(string champion) {
@@ -209,7 +209,7 @@ public class NativeListener : MonoBehaviour {
 		levelRequest.assetBundle.Unload(false);
 
 		//Create hero
-        instantiateHero((GameObject)(Instantiate(championObject) as GameObject));
+        instantiateHero(Instantiate(championObject) as GameObject);
 		championRequest.assetBundle.Unload(false);
 	}
 
