@@ -324,7 +324,7 @@ public class MouseOrbitController : MonoBehaviour {
                 prevDelta = Vector3.zero;
                 break;
             }
-            yield return new WaitForEndOfFrame(); ;
+            yield return new WaitForEndOfFrame();
         }
     }
 }
